@@ -12,7 +12,7 @@ public class JobTests
     [Fact]
     public void J1_Join()
     {
-        string room = Match.Join();
+        Match.Join();
         Assert.True(PhotonNetwork.isMasterClient);
         Assert.Equal(1, PhotonNetwork.room.playerCount);
         Assert.Equal(GameManager.GameState.WaitingForPlayers, GameManager.ST.CurrentGameState);
@@ -42,5 +42,156 @@ public class JobTests
         Assert.Equal(first.White, generator.WhiteSpawn.Select(sq => (sq.x, sq.y)));
         Assert.Equal(first.Pieces, generator.Pieces.Select(p => (p.Square.x, p.Square.y, p.Piece, p.Color)));
         Assert.Equal(first.Promotion, generator.PromotionOrder);
+    }
+
+    [Fact]
+    public void J3_MatchStart()
+    {
+        string room = Match.Join();
+        Match.Launch(room);
+        Match.Until(() => PieceBrain.PieceList.Count == 32, 60);
+        Assert.All(PieceBrain.PieceList, piece => Assert.Equal(piece.photonView.isMine, piece.MyColor == GameManager.ST.MyColor));
+        Assert.Equal(16, PieceBrain.OwnedPieceList.Count);
+        Vector3 camera = Camera.main.transform.position, king = Match.Mine(PieceType.King).CurrentSquare.ToVector3();
+        Assert.Equal((king.x, king.y), (camera.x, camera.y));
+        Assert.True(MinimapCameraBehaviour.ST.GetComponent<Camera>().orthographicSize > 1);
+        Assert.Contains("music: Theme A", Match.Output.ToString());
+        Match.Until(() => GameManager.ST.CurrentGameState == GameManager.GameState.GameInProgress);
+    }
+
+    static Square[] Near(PieceBrain piece)
+    {
+        return piece.GetValidSquares().Where(sq => Mathf.Abs(sq.x - piece.CurrentSquare.x) <= 3 && Mathf.Abs(sq.y - piece.CurrentSquare.y) <= 3).ToArray();
+    }
+
+    static void Click(Square square)
+    {
+        Match.Type("click " + square.x + " " + square.y);
+    }
+
+    [Fact]
+    public void J4_Move()
+    {
+        RawPeer opponent = Match.Start();
+        PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.PawnMovement && !p.CaptureObjective && Near(p).Length > 0);
+        CameraScript.ST.GoToTarget(piece.CurrentSquare.ToVector3());
+        Click(piece.CurrentSquare);
+        Assert.Equal(piece, DragHandler.ST.CurrentlySelected);
+        Assert.Equal(piece.GetValidSquares().Count + 1, DragHandler.ST.SpawnedSelectObjects.Count);
+        Square target = Near(piece)[0];
+        Click(target);
+        Assert.Equal(target, piece.CurrentSquare);
+        Assert.Single(piece.GetComponentsInChildren<StopwatchIcon>());
+        Assert.Contains("sound: move", Match.Output.ToString());
+        Match.Until(() => opponent.Got("MoveRPC").Any(rpc => rpc[2].Equals(piece.photonView.viewID) && ((object[])rpc[4])[0].Equals(target.x)));
+
+        // a move made during the cooldown is queued
+        Match.Type("wait 1");
+        Square next = Near(piece)[0];
+        Click(target);
+        Click(next);
+        Assert.Equal(next, piece.QueuedSquare);
+        Assert.Equal(target, piece.CurrentSquare);
+        Match.Type("wait 1.5");
+        Assert.Equal(next, piece.CurrentSquare);
+    }
+
+    [Fact]
+    public void J5_Capture()
+    {
+        RawPeer opponent = Match.Start();
+        PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.PawnMovement && !p.CaptureObjective && Near(p).Length > 0);
+        Square target = Near(piece)[0];
+        PieceBrain enemy = opponent.Spawn(PieceType.Rook, Match.Enemy, target.x, target.y);
+        CameraScript.ST.GoToTarget(piece.CurrentSquare.ToVector3());
+        Click(piece.CurrentSquare);
+        Click(target);
+        Assert.True(enemy == null);
+        Assert.Equal(1, GameManager.ST.DroppingCurrency);
+        Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == "DeathParticle(Clone)");
+        Match.Until(() => opponent.Got("DieRPC").Any(rpc => rpc[2].Equals(enemy.photonView.viewID)));
+
+        // the opponent captures one of ours: a tombstone, clicked, takes the camera there
+        PieceBrain victim = PieceBrain.OwnedPieceList.First(p => p != piece && !p.CaptureObjective);
+        Vector3 death = victim.CurrentSquare.ToVector3();
+        opponent.Rpc(victim.photonView.viewID, "DieRPC", true);
+        Match.Until(() => Object.FindObjectsOfType<TombstoneBehaviour>().Length == 1);
+        CameraScript.ST.GoToTarget(death + new Vector3(0, 30, 0));
+        Match.Type("wait 0.1");
+        Vector3 tombstone = Object.FindObjectsOfType<TombstoneBehaviour>()[0].transform.position;
+        Match.Type("click " + tombstone.x + " " + tombstone.y);
+        Assert.Equal((death.x, death.y), (Camera.main.transform.position.x, Camera.main.transform.position.y));
+    }
+
+    [Fact]
+    public void J6_Drop()
+    {
+        Match.Start();
+        GameManager.ST.DroppingCurrency = 1;
+        CameraScript.ST.GoToTarget(Match.Mine(PieceType.King).CurrentSquare.ToVector3());
+        Vector3 dropping = PieceBrain.TheDroppingPiece.transform.position;
+        Match.Type("click " + dropping.x + " " + dropping.y);
+        Assert.Equal(PieceBrain.TheDroppingPiece, DragHandler.ST.CurrentlySelected);
+        Square first = PieceBrain.TheDroppingPiece.GetValidSquares()[0];
+        Assert.Equal((first.x, first.y), (CameraScript.ST.Target.x, CameraScript.ST.Target.y));
+        Match.Type("wait 1");
+        Click(first);
+        Match.Until(() => PieceBrain.OwnedPieceList.Any(p => p.PawnMovement && p.CurrentSquare == first));
+        Assert.Equal(0, GameManager.ST.DroppingCurrency);
+        Assert.Empty(PieceBrain.TheDroppingPiece.GetValidSquares());
+        Assert.True(PieceBrain.TheDroppingPiece.CurrentCooldownOver > Time.time);
+    }
+
+    [Fact]
+    public void J7_Promotion()
+    {
+        Match.Join();
+        Match.Until(() => LevelGenerator.ST.LevelGenerated);
+        PieceType next = LevelGenerator.ST.PromotionOrder[0];
+        Square last = new Square(500, 0);
+        LevelGenerator.ST.SquareList.Add(last);
+        PieceBrain.SpawnPiece(new PieceRepresentation(last, PieceType.Pawn, GameManager.ST.MyColor));
+        Match.Until(() => PieceBrain.OwnedPieceList.Count == 1 && !PieceBrain.OwnedPieceList[0].PawnMovement);
+        Assert.Equal(next.ToString(), PieceBrain.OwnedPieceList[0].DefaultSprite);
+        Assert.Equal(last, PieceBrain.OwnedPieceList[0].CurrentSquare);
+    }
+
+    [Fact]
+    public void J8_Scoring()
+    {
+        RawPeer opponent = Match.Start();
+        ColorType color = GameManager.ST.MyColor;
+        int seed = LevelGenerator.ST.LevelSeed;
+        opponent.Rpc(Match.Mine(PieceType.King).photonView.viewID, "DieRPC", true);
+        Match.Until(() => GameManager.ST.CurrentGameState == GameManager.GameState.PostGameHalf);
+        Assert.Equal((0, 2), (GameManager.ST.MyScore, GameManager.ST.OpponentScore));
+        Match.Until(() => GameManager.ST.CurrentGameState == GameManager.GameState.Pregame && PieceBrain.OwnedPieceList.Count == 16);
+        Assert.NotEqual(color, GameManager.ST.MyColor);
+        Assert.All(PieceBrain.OwnedPieceList, piece => Assert.Equal(GameManager.ST.MyColor, piece.MyColor));
+        Assert.Equal(seed, LevelGenerator.ST.LevelSeed);
+    }
+
+    [Fact]
+    public void J9_FogOfWar()
+    {
+        RawPeer opponent = Match.Start();
+        PieceBrain mine = Match.Mine(PieceType.King);
+        Square at = mine.CurrentSquare;
+        PieceBrain near = opponent.Spawn(PieceType.Rook, Match.Enemy, at.x + 1, at.y);
+        PieceBrain far = opponent.Spawn(PieceType.Rook, Match.Enemy, at.x + 100, at.y);
+        Match.Frame();
+        Assert.True(near.SpriteRenderer.color.a > 0);
+        Assert.Equal(0, far.SpriteRenderer.color.a);
+        Assert.Equal(near.EnemyMinimapColor, near.GetComponentsInChildren<MinimapMarker>()[0].GetComponent<SpriteRenderer>().color);
+        Assert.Equal(0, far.GetComponentsInChildren<MinimapMarker>()[0].GetComponent<SpriteRenderer>().color.a);
+        Assert.Equal(mine.FriendlyMinimapColor, mine.GetComponentsInChildren<MinimapMarker>()[0].GetComponent<SpriteRenderer>().color);
+
+        // squares are dimmed outside vision, but for the spawn areas
+        foreach (SquareBehaviour square in Object.FindObjectsOfType<SquareBehaviour>().Where(sq => sq.gameObject.name.StartsWith("White")))
+        {
+            Square sq = Square.FromVector3(square.transform.position);
+            bool seen = PieceBrain.InVision(square.transform.position) || LevelGenerator.ST.BlackSpawn.Concat(LevelGenerator.ST.WhiteSpawn).Contains(sq);
+            Assert.Equal(seen ? 1f : 0.9f, square.GetComponent<SpriteRenderer>().color.r, 3);
+        }
     }
 }

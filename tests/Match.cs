@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using ExitGames.Client.Photon;
 using UnityEngine;
@@ -20,7 +21,8 @@ static class Match
 {
     public const int Port = 5791;
     static int rooms;
-    static readonly List<IDisposable> others = new List<IDisposable>();
+    static readonly List<Process> processes = new List<Process>();
+    public static readonly List<RawPeer> peers = new List<RawPeer>();
     public static StringWriter Output;
 
     static Match()
@@ -29,19 +31,37 @@ static class Match
     }
 
     /// <summary>
-    /// Leaves the last game, builds the Game scene anew and joins a new room
+    /// Ends the last game: its other players, then this client's game through the game's own way back to the menu
     /// </summary>
-    public static string Join()
+    public static void Leave()
     {
-        others.ForEach(other => other.Dispose());
-        others.Clear();
+        processes.ForEach(process => process.Kill());
+        processes.Clear();
+        peers.ForEach(peer => peer.Dispose());
+        peers.Clear();
         if (GameManager.ST != null) GameManager.ST.DisconnectGame();
         Thread.Sleep(100);
         Frame();
         Player.Stopped = false;
         Output = new StringWriter();
         Console.SetOut(Output);
-        string room = "room" + ++rooms + "-" + Environment.ProcessId;
+    }
+
+    public static string NewRoom()
+    {
+        return "room" + ++rooms + "-" + Environment.ProcessId;
+    }
+
+    /// <summary>
+    /// Builds the Game scene anew and joins that room, else leaves the last game and joins a new room
+    /// </summary>
+    public static string Join(string room = null)
+    {
+        if (room == null)
+        {
+            Leave();
+            room = NewRoom();
+        }
         MenuHandler.RoomToJoin = room;
         GameScene.Build();
         Until(() => PhotonNetwork.room != null);
@@ -51,9 +71,11 @@ static class Match
     /// <summary>
     /// A game in progress between this client, the master, and a bare second connection
     /// </summary>
-    public static RawPeer Start()
+    public static RawPeer Start(Action<GameManager> setup = null)
     {
-        RawPeer opponent = new RawPeer(Join());
+        string room = Join();
+        setup?.Invoke(GameManager.ST);
+        RawPeer opponent = new RawPeer(room);
         Until(() => GameManager.ST.CurrentGameState == GameManager.GameState.GameInProgress);
         return opponent;
     }
@@ -89,33 +111,22 @@ static class Match
         PieceBrain.OwnedPieceList.First(piece => piece.DefaultSprite == type.ToString());
 
     /// <summary>
-    /// Another process of the start in that room, its output drained
+    /// Another process of the start in that room; what it printed so far
     /// </summary>
-    public static void Launch(string room)
+    public static Func<string> Launch(string room)
     {
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(GameScene).Assembly.Location + "\" " + room)
         {
             RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
+            RedirectStandardOutput = true
         };
         start.Environment["PHOTON_PORT"] = Port.ToString();
         Process process = Process.Start(start);
+        processes.Add(process);
+        StringBuilder output = new StringBuilder();
+        process.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
         process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-        others.Add(new Disposer(() => { process.Kill(); process.WaitForExit(); }));
-    }
-
-    class Disposer : IDisposable
-    {
-        readonly Action dispose;
-        public Disposer(Action dispose) { this.dispose = dispose; }
-        public void Dispose() { dispose(); }
-    }
-
-    public static void Add(IDisposable other)
-    {
-        others.Add(other);
+        return () => { lock (output) return output.ToString(); };
     }
 }
 
@@ -146,12 +157,12 @@ class RawPeer : IDisposable
             }
         }) { IsBackground = true }.Start();
         Send("join", room);
-        Match.Add(this);
+        Match.peers.Add(this);
         Match.Until(() => received.Any(message => (string)message[0] == "joined"));
         ID = (int)received.First(message => (string)message[0] == "joined")[1];
     }
 
-    void Send(params object[] message)
+    public void Send(params object[] message)
     {
         Protocol.Write(output, message);
         output.Flush();
@@ -166,11 +177,11 @@ class RawPeer : IDisposable
     }
 
     /// <summary>
-    /// The arguments of each RPC of that name received
+    /// Each RPC of that name received: "rpc", sender, view ID, method, arguments
     /// </summary>
     public object[][] Got(string method)
     {
-        return received.Where(message => (string)message[0] == "rpc" && (string)message[3] == method).Select(message => (object[])message[4]).ToArray();
+        return received.Where(message => (string)message[0] == "rpc" && (string)message[3] == method).ToArray();
     }
 
     /// <summary>

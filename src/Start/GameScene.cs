@@ -83,7 +83,7 @@ public static class GameScene
         looks(dropping);
         dropping.IsDroppingPiece = true;
         dropping.DefaultSprite = "Pawn";
-        dropping.Range = 2;
+        dropping.Range = 3;
         droppingPiece.AddComponent<DroppingPieceBehaviour>();
         droppingPiece.AddComponent<DragScale>();
 
