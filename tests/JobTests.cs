@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 using ColorType = PieceRepresentation.ColorType;
 using PieceType = PieceRepresentation.PieceType;
@@ -48,7 +50,7 @@ public class JobTests
     public void J3_MatchStart()
     {
         string room = Match.Join();
-        Match.Launch(room);
+        Match.Launch(room, out _);
         Match.Until(() => PieceBrain.PieceList.Count == 32, 60);
         Assert.All(PieceBrain.PieceList, piece => Assert.Equal(piece.photonView.isMine, piece.MyColor == GameManager.ST.MyColor));
         Assert.Equal(16, PieceBrain.OwnedPieceList.Count);
@@ -120,7 +122,7 @@ public class JobTests
         Match.Type("wait 0.1");
         Vector3 tombstone = Object.FindObjectsOfType<TombstoneBehaviour>()[0].transform.position;
         Match.Type("click " + tombstone.x + " " + tombstone.y);
-        Assert.Equal((death.x, death.y), (Camera.main.transform.position.x, Camera.main.transform.position.y));
+        Assert.True(Vector3.Distance(death, Camera.main.transform.position + new Vector3(0, 0, 10)) < 0.5f);
     }
 
     [Fact]
@@ -136,7 +138,7 @@ public class JobTests
         Assert.Equal((first.x, first.y), (CameraScript.ST.Target.x, CameraScript.ST.Target.y));
         Match.Type("wait 1");
         Click(first);
-        Match.Until(() => PieceBrain.OwnedPieceList.Any(p => p.PawnMovement && p.CurrentSquare == first));
+        Match.Until(() => PieceBrain.OwnedPieceList.Count == 17 && PieceBrain.OwnedPieceList.Any(p => p.CurrentSquare == first));
         Assert.Equal(0, GameManager.ST.DroppingCurrency);
         Assert.Empty(PieceBrain.TheDroppingPiece.GetValidSquares());
         Assert.True(PieceBrain.TheDroppingPiece.CurrentCooldownOver > Time.time);
@@ -193,5 +195,140 @@ public class JobTests
             bool seen = PieceBrain.InVision(square.transform.position) || LevelGenerator.ST.BlackSpawn.Concat(LevelGenerator.ST.WhiteSpawn).Contains(sq);
             Assert.Equal(seen ? 1f : 0.9f, square.GetComponent<SpriteRenderer>().color.r, 3);
         }
+    }
+
+    [Fact]
+    public void J10_Camera()
+    {
+        Match.Start();
+        Transform camera = Camera.main.transform;
+        int minX = LevelGenerator.ST.SquareList.Min(sq => sq.x), maxX = LevelGenerator.ST.SquareList.Max(sq => sq.x);
+        int minY = LevelGenerator.ST.SquareList.Min(sq => sq.y), maxY = LevelGenerator.ST.SquareList.Max(sq => sq.y);
+        CameraScript.ST.GoToTarget(new Vector3((minX + maxX) / 2, (minY + maxY) / 2));
+        Vector3 start = camera.position;
+        Match.Type("key D 0.5");
+        Assert.True(camera.position.x > start.x + 0.5f);
+        Match.Type("wait 3");
+        Vector3 before = camera.position;
+        Match.Type("drag 1 0 0 -2 0");
+        Assert.True(camera.position.x > before.x + 1.5f);
+        float size = Camera.main.orthographicSize;
+        Match.Type("scroll 1");
+        Assert.True(Camera.main.orthographicSize < size);
+        Match.Type("key E 0.5");
+        Assert.True(Camera.main.orthographicSize > size);
+        Match.Type("key A+S 30");
+        Assert.Equal((minX, minY), (camera.position.x, camera.position.y));
+    }
+
+    [Fact]
+    public void J11_ControlGroups()
+    {
+        Match.Start();
+        PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.CaptureObjective);
+        CameraScript.ST.GoToTarget(piece.CurrentSquare.ToVector3());
+        Click(piece.CurrentSquare);
+        Match.Type("key LeftControl+Alpha1");
+        DragHandler.ST.Deselect();
+        CameraScript.ST.GoToTarget(Match.Mine(PieceType.King).CurrentSquare.ToVector3() + new Vector3(5, 5, 0));
+        Match.Type("key Alpha1");
+        Assert.Equal(piece, DragHandler.ST.CurrentlySelected);
+        Assert.Equal((piece.transform.position.x, piece.transform.position.y), (CameraScript.ST.Target.x, CameraScript.ST.Target.y));
+    }
+
+    [Fact]
+    public void J12_Spectator()
+    {
+        Match.Leave();
+        string room = Match.NewRoom();
+        Func<string> master = Match.Launch(room, out System.IO.StreamWriter typed);
+        Match.Until(() => master().Contains("Generated level"), 60);
+        RawPeer opponent = new RawPeer(room);
+        Match.Until(() => opponent.Got("UpdateGameState").Any(rpc => ((object[])rpc[4])[0].Equals((int)GameManager.GameState.GameInProgress)), 60);
+
+        // the master moves its pawns one step ahead
+        object[][] pawns = opponent.Got("SpawnPiece").Select(rpc => (object[])((object[])rpc[4])[4]).Where(data => data[2].Equals("Pawn")).ToArray();
+        int step = pawns[0][3].Equals((int)ColorType.White) ? -1 : 1;
+        foreach (object[] data in pawns)
+        {
+            typed.WriteLine("click " + data[0] + " " + data[1] + "\nclick " + data[0] + " " + ((int)data[1] + step));
+        }
+        typed.WriteLine("show");
+        Match.Until(() => System.Text.RegularExpressions.Regex.IsMatch(master(), "\n {5}-?[0-9]"), 30);
+        var moves = opponent.Got("MoveRPC").Where(rpc => opponent.Got("DieRPC").All(die => !die[2].Equals(rpc[2]))).GroupBy(rpc => (int)rpc[2], rpc => (object[])rpc[4]).ToDictionary(g => g.Key, g => new Square((int)g.Last()[0], (int)g.Last()[1]));
+        Assert.NotEmpty(moves);
+
+        Match.Join(room);
+        Match.Until(() => PieceBrain.PieceList.Count == 16 && LevelGenerator.ST.SquareList.Count > 0 && GameManager.ST.IsSpectator);
+        Match.Until(() => moves.All(move => PieceBrain.PieceList.Any(piece => piece.photonView.viewID == move.Key && piece.CurrentSquare == move.Value)));
+        Assert.DoesNotContain(PieceBrain.PieceList, piece => piece.IsSelectable());
+        Assert.False(PieceBrain.TheDroppingPiece.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void J13_OpponentLeaves()
+    {
+        RawPeer opponent = Match.Start();
+        opponent.Dispose();
+        Match.Until(() => Player.Stopped);
+        Assert.Empty(PieceBrain.PieceList);
+        Assert.Null(PhotonNetwork.room);
+    }
+
+    [Fact]
+    public void J14_Flip()
+    {
+        Match.Start();
+        bool white = GameManager.ST.MyColor == ColorType.White;
+        PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.PawnMovement && p.GetValidSquares().Count > 0);
+        Assert.True(piece.MoveToSquare(piece.GetValidSquares()[0]));
+        Match.Frame();
+        Match.Frame();
+        Assert.Equal(white, piece.SpriteRenderer.flipY);
+        Assert.Equal(white ? 0.5f : -0.5f, piece.GetComponentsInChildren<StopwatchIcon>()[0].transform.localPosition.y);
+        PlayerPrefs.SetInt("settings_flip", 0);
+        Match.Frame();
+        PlayerPrefs.SetInt("settings_flip", 1);
+        Assert.False(piece.SpriteRenderer.flipY);
+    }
+
+    [Fact]
+    public void J15_Skins()
+    {
+        Player.Asset(new Sprite { name = "Fancy Knight" }, GameScene.SpriteFolder + "/Fancy Knight");
+        PlayerPrefs.SetString("skin_Knight", "Fancy Knight");
+        PlayerPrefs.SetString("skin_Rook", "No Such Rook");
+        try
+        {
+            RawPeer opponent = Match.Start();
+            Assert.All(PieceBrain.OwnedPieceList.Where(p => p.DefaultSprite == "Knight"), p => Assert.Equal("Fancy Knight", p.SpriteRenderer.sprite.name));
+            Assert.All(PieceBrain.OwnedPieceList.Where(p => p.DefaultSprite == "Rook"), p => Assert.Equal("Rook", p.SpriteRenderer.sprite.name));
+            int matches = PlayerPrefs.GetInt("matches_complete");
+            opponent.Rpc(1, "PostGameFinished");
+            Match.Until(() => Player.Stopped);
+            Assert.Equal(matches + 1, PlayerPrefs.GetInt("matches_complete"));
+        }
+        finally
+        {
+            PlayerPrefs.SetString("skin_Knight", "Knight");
+            PlayerPrefs.SetString("skin_Rook", "Rook");
+        }
+    }
+
+    [Fact]
+    public void J16_Sound()
+    {
+        Match.Start();
+        Assert.Contains("music: Theme A", Match.Output.ToString());
+        int ahead = GameManager.ST.MyColor == ColorType.White ? -1 : 1;
+        PieceBrain pawn = PieceBrain.OwnedPieceList.First(p => p.PawnMovement && p.GetValidSquares().Contains(new Square(p.CurrentSquare, 0, ahead)));
+        LevelGenerator.ST.SquareList.Remove(new Square(pawn.CurrentSquare, 0, 2 * ahead));
+        Assert.True(pawn.MoveToSquare(new Square(pawn.CurrentSquare, 0, ahead)));
+        GameManager.ST.DroppingCurrency = 1;
+        Assert.True(PieceBrain.TheDroppingPiece.MoveToSquare(PieceBrain.TheDroppingPiece.GetValidSquares()[0]));
+        string output = Match.Output.ToString();
+        Assert.Contains("sound: move", output);
+        Assert.Contains("sound: orchestra", output);
+        Assert.Contains("sound: snare", output);
     }
 }

@@ -111,9 +111,9 @@ static class Match
         PieceBrain.OwnedPieceList.First(piece => piece.DefaultSprite == type.ToString());
 
     /// <summary>
-    /// Another process of the start in that room; what it printed so far
+    /// Another process of the start in that room: what it printed so far, and its typed input
     /// </summary>
-    public static Func<string> Launch(string room)
+    public static Func<string> Launch(string room, out StreamWriter input)
     {
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(GameScene).Assembly.Location + "\" " + room)
         {
@@ -123,6 +123,8 @@ static class Match
         start.Environment["PHOTON_PORT"] = Port.ToString();
         Process process = Process.Start(start);
         processes.Add(process);
+        input = process.StandardInput;
+        input.AutoFlush = true;
         StringBuilder output = new StringBuilder();
         process.OutputDataReceived += (sender, line) => { lock (output) output.AppendLine(line.Data); };
         process.BeginOutputReadLine();

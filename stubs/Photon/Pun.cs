@@ -150,7 +150,8 @@ public static class PhotonNetwork
     {
         while (incoming.TryDequeue(out object[] message))
         {
-            switch ((string)message[0])
+            // what a room sent after this client left it is lost, as in PUN
+            switch (room == null ? (string)message[0] == "joined" ? "joined" : "" : (string)message[0])
             {
                 case "joined":
                     ping = (int)joinClock.ElapsedMilliseconds;
