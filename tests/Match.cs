@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using ExitGames.Client.Photon;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,8 +41,11 @@ static class Match
         peers.ForEach(peer => peer.Dispose());
         peers.Clear();
         if (GameManager.ST != null) GameManager.ST.DisconnectGame();
+        else SceneManager.LoadScene("Menu");
         Thread.Sleep(100);
         Frame();
+        PieceBrain.PieceList.Clear();
+        PieceBrain.OwnedPieceList.Clear();
         Player.Stopped = false;
         Output = new StringWriter();
         Console.SetOut(Output);

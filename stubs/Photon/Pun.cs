@@ -218,8 +218,8 @@ public class PhotonView : Photon.MonoBehaviour
     // to: 0 the others, -1 everyone through the server, else that player's ID
     void Route(string methodName, int to, bool runHere, bool buffered, object[] parameters)
     {
-        if (runHere || to == PhotonNetwork.player.ID) Execute(methodName, parameters, PhotonNetwork.player);
         if (to != PhotonNetwork.player.ID) PhotonNetwork.Send("rpc", to, buffered, viewID, methodName, parameters);
+        if (runHere || to == PhotonNetwork.player.ID) Execute(methodName, parameters, PhotonNetwork.player);
     }
 
     internal void Execute(string methodName, object[] parameters, PhotonPlayer sender)

@@ -31,7 +31,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            List<MonoBehaviour> behaviours = Object.FindObjectsOfType<MonoBehaviour>().ToList();
+            List<MonoBehaviour> behaviours = Object.FindObjectsOfType<MonoBehaviour>().Where(b => !Dying(b.transform)).ToList();
             foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
             {
                 behaviour.started = true;
@@ -48,6 +48,9 @@ namespace UnityEngine
             }
             Input.EndFrame();
         }
+
+        // an object destroyed this frame gets no more calls
+        static bool Dying(Transform at) => at != null && (dueDestroys.Any(due => due.time <= Time.time && due.target == at.gameObject) || Dying(at.parent));
 
         static bool Live(MonoBehaviour behaviour) => behaviour != null && behaviour.gameObject.activeInHierarchy;
 
