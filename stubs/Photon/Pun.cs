@@ -110,6 +110,7 @@ public static class PhotonNetwork
             }
             catch (IOException)
             {
+                incoming.Enqueue(new object[] { "disconnected" });
             }
         }) { IsBackground = true }.Start();
         GameObject handler = new GameObject("PhotonMono");
@@ -141,6 +142,7 @@ public static class PhotonNetwork
 
     internal static void Send(params object[] message)
     {
+        if (output == null) return;
         Protocol.Write(output, message);
         output.Flush();
     }
@@ -151,8 +153,14 @@ public static class PhotonNetwork
         while (incoming.TryDequeue(out object[] message))
         {
             // what a room sent after this client left it is lost, as in PUN
-            switch (room == null ? (string)message[0] == "joined" ? "joined" : "" : (string)message[0])
+            if (room == null && (string)message[0] != "joined") continue;
+            switch ((string)message[0])
             {
+                case "disconnected":
+                    output = null;
+                    room = null;
+                    players.Clear();
+                    break;
                 case "joined":
                     ping = (int)joinClock.ElapsedMilliseconds;
                     player = new PhotonPlayer(true, (int)message[1]);
