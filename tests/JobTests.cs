@@ -246,20 +246,28 @@ public class JobTests
         RawPeer opponent = new RawPeer(room);
         Match.Until(() => opponent.Got("UpdateGameState").Any(rpc => ((object[])rpc[4])[0].Equals((int)GameManager.GameState.GameInProgress)), 60);
 
-        // the master moves its pawns one step ahead
-        object[][] pawns = opponent.Got("SpawnPiece").Select(rpc => (object[])((object[])rpc[4])[4]).Where(data => data[2].Equals("Pawn")).ToArray();
-        int step = pawns[0][3].Equals((int)ColorType.White) ? -1 : 1;
-        foreach (object[] data in pawns)
+        // the master moves its pawns one step ahead, and its knights
+        object[][] pieces = opponent.Got("SpawnPiece").Select(rpc => (object[])((object[])rpc[4])[4]).ToArray();
+        int step = pieces[0][3].Equals((int)ColorType.White) ? -1 : 1;
+        (int, int)[] jumps = { (0, step), (1, 2), (-1, 2), (1, -2), (-1, -2), (2, 1), (-2, 1), (2, -1), (-2, -1) };
+        foreach (object[] data in pieces)
         {
-            typed.WriteLine("click " + data[0] + " " + data[1] + "\nclick " + data[0] + " " + ((int)data[1] + step));
+            foreach ((int dx, int dy) in data[2].Equals("Pawn") ? jumps.Take(1) : data[2].Equals("Knight") ? jumps.Skip(1) : jumps.Take(0))
+            {
+                typed.WriteLine("click " + data[0] + " " + data[1] + "\nclick " + ((int)data[0] + dx) + " " + ((int)data[1] + dy));
+            }
         }
         typed.WriteLine("show");
         Match.Until(() => System.Text.RegularExpressions.Regex.IsMatch(master(), "\n {5}-?[0-9]"), 30);
         var moves = opponent.Got("MoveRPC").Where(rpc => opponent.Got("DieRPC").All(die => !die[2].Equals(rpc[2]))).GroupBy(rpc => (int)rpc[2], rpc => (object[])rpc[4]).ToDictionary(g => g.Key, g => new Square((int)g.Last()[0], (int)g.Last()[1]));
         Assert.NotEmpty(moves);
 
+        // and the opponent has a piece of its own
+        opponent.Send("rpc", 0, true, 1, "SpawnPiece", new object[] { "Prefabs/Game/Pieces/Rook", new Vector3(500, 0, 0), Quaternion.identity, 0,
+            new object[] { 500, 0, "Rook", 1 - (int)pieces[0][3], false }, opponent.ID * 1000 + 1 });
+
         Match.Join(room);
-        Match.Until(() => PieceBrain.PieceList.Count == 16 && LevelGenerator.ST.SquareList.Count > 0 && GameManager.ST.IsSpectator);
+        Match.Until(() => PieceBrain.PieceList.Count == 17 && LevelGenerator.ST.SquareList.Count > 0 && GameManager.ST.IsSpectator);
         Match.Until(() => moves.All(move => PieceBrain.PieceList.Any(piece => piece.photonView.viewID == move.Key && piece.CurrentSquare == move.Value)));
         Assert.DoesNotContain(PieceBrain.PieceList, piece => piece.IsSelectable());
         Assert.False(PieceBrain.TheDroppingPiece.gameObject.activeSelf);
@@ -321,9 +329,11 @@ public class JobTests
         Match.Start();
         Assert.Contains("music: Theme A", Match.Output.ToString());
         int ahead = GameManager.ST.MyColor == ColorType.White ? -1 : 1;
-        PieceBrain pawn = PieceBrain.OwnedPieceList.First(p => p.PawnMovement && p.GetValidSquares().Contains(new Square(p.CurrentSquare, 0, ahead)));
-        LevelGenerator.ST.SquareList.Remove(new Square(pawn.CurrentSquare, 0, 2 * ahead));
-        Assert.True(pawn.MoveToSquare(new Square(pawn.CurrentSquare, 0, ahead)));
+        // a pawn one step from the last rank
+        LevelGenerator.ST.SquareList.AddRange(new[] { new Square(600, 0), new Square(600, ahead) });
+        PieceBrain.SpawnPiece(new PieceRepresentation(new Square(600, 0), PieceType.Pawn, GameManager.ST.MyColor));
+        Match.Frame();
+        Assert.True(PieceBrain.OwnedPieceList.Last().MoveToSquare(new Square(600, ahead)));
         GameManager.ST.DroppingCurrency = 1;
         Assert.True(PieceBrain.TheDroppingPiece.MoveToSquare(PieceBrain.TheDroppingPiece.GetValidSquares()[0]));
         string output = Match.Output.ToString();

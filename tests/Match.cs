@@ -158,7 +158,7 @@ class RawPeer : IDisposable
             {
                 while (true) received.Enqueue((object[])Protocol.Read(reader));
             }
-            catch (IOException)
+            catch (Exception)
             {
             }
         }) { IsBackground = true }.Start();

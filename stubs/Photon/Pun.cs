@@ -108,7 +108,7 @@ public static class PhotonNetwork
             {
                 while (true) incoming.Enqueue((object[])Protocol.Read(reader));
             }
-            catch (IOException)
+            catch (Exception)
             {
                 incoming.Enqueue(new object[] { "disconnected" });
             }

@@ -66,7 +66,7 @@ namespace Photon
                     lock (rooms) Handle(peer, message);
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
             }
             lock (rooms) Leave(peer);
@@ -122,7 +122,7 @@ namespace Photon
                 Protocol.Write(peer.Output, message);
                 peer.Output.Flush();
             }
-            catch (IOException)
+            catch (Exception)
             {
                 // the peer dropped; its own thread cleans it up
             }
