@@ -31,7 +31,10 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            List<MonoBehaviour> behaviours = Object.FindObjectsOfType<MonoBehaviour>().Where(b => !Dying(b.transform)).ToList();
+            // an object destroyed this frame gets no more calls
+            HashSet<Object> dying = new HashSet<Object>(dueDestroys.Where(due => due.time <= Time.time).Select(due => due.target));
+            List<MonoBehaviour> behaviours = Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(b => !b.GetComponentsInParent<Transform>().Any(t => dying.Contains(t.gameObject))).ToList();
             foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
             {
                 behaviour.started = true;
@@ -48,9 +51,6 @@ namespace UnityEngine
             }
             Input.EndFrame();
         }
-
-        // an object destroyed this frame gets no more calls
-        static bool Dying(Transform at) => at != null && (dueDestroys.Any(due => due.time <= Time.time && due.target == at.gameObject) || Dying(at.parent));
 
         static bool Live(MonoBehaviour behaviour) => behaviour != null && behaviour.gameObject.activeInHierarchy;
 
