@@ -298,6 +298,14 @@ public class JobTests
         Match.Frame();
         PlayerPrefs.SetInt("settings_flip", 1);
         Assert.False(piece.SpriteRenderer.flipY);
+        SpriteFlip follower = new GameObject("Follower").AddComponent<SpriteRenderer>().gameObject.AddComponent<SpriteFlip>();
+        SpriteFlip orphan = new GameObject("Orphan").AddComponent<SpriteRenderer>().gameObject.AddComponent<SpriteFlip>();
+        follower.transform.parent = piece.transform;
+        orphan.transform.parent = new GameObject("Holder").transform;
+        follower.RequireParent = orphan.RequireParent = true;
+        Match.Frame();
+        Assert.True(follower != null && orphan == null);
+        Assert.Equal(white, follower.GetComponent<SpriteRenderer>().flipY);
     }
 
     [Fact]

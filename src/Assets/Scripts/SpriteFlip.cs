@@ -11,7 +11,7 @@ public class SpriteFlip : MonoBehaviour
 	void Start ()
 	{
 	    spriteRenderer = GetComponent<SpriteRenderer>();
-	    invalid = RequireParent && GetComponentInParent<SpriteFlip>() == null;
+	    invalid = RequireParent && (transform.parent == null || transform.parent.GetComponentInParent<SpriteFlip>() == null);
 	    if (invalid)
 	    {
 	        Destroy(this);   
