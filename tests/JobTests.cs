@@ -12,7 +12,7 @@ using PieceType = PieceRepresentation.PieceType;
 public class JobTests
 {
     [Fact]
-    public void J1_Join()
+    public void JoinRoom()
     {
         Match.Join();
         Assert.True(PhotonNetwork.isMasterClient);
@@ -22,7 +22,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_Level()
+    public void LevelGeneration()
     {
         LevelGenerator generator = new GameObject("Level").AddComponent<LevelGenerator>();
         Assert.True(generator.GenerateLevel(1234, 128, 256, 0.6f, 4, 1, 32, 100, 1, 1, 0.5f, 0.1f));
@@ -47,7 +47,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_MatchStart()
+    public void MatchStart()
     {
         string room = Match.Join();
         Match.Launch(room, out _);
@@ -72,7 +72,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_Move()
+    public void Move()
     {
         RawPeer opponent = Match.Start();
         PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.PawnMovement && !p.CaptureObjective && Near(p).Length > 0);
@@ -99,7 +99,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_Capture()
+    public void Capture()
     {
         RawPeer opponent = Match.Start();
         PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.PawnMovement && !p.CaptureObjective && Near(p).Length > 0);
@@ -126,7 +126,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_Drop()
+    public void Drop()
     {
         Match.Start();
         GameManager.ST.DroppingCurrency = 1;
@@ -145,7 +145,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_Promotion()
+    public void Promotion()
     {
         Match.Join();
         Match.Until(() => LevelGenerator.ST.LevelGenerated);
@@ -159,7 +159,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Scoring()
+    public void Scoring()
     {
         RawPeer opponent = Match.Start();
         ColorType color = GameManager.ST.MyColor;
@@ -174,7 +174,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_FogOfWar()
+    public void FogOfWar()
     {
         RawPeer opponent = Match.Start();
         PieceBrain mine = Match.Mine(PieceType.King);
@@ -198,7 +198,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_Camera()
+    public void CameraControls()
     {
         Match.Start();
         Transform camera = Camera.main.transform;
@@ -222,7 +222,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_ControlGroups()
+    public void ControlGroups()
     {
         Match.Start();
         PieceBrain piece = PieceBrain.OwnedPieceList.First(p => !p.CaptureObjective);
@@ -237,7 +237,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_Spectator()
+    public void Spectator()
     {
         Match.Leave();
         string room = Match.NewRoom();
@@ -274,7 +274,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_OpponentLeaves()
+    public void OpponentLeaves()
     {
         RawPeer opponent = Match.Start();
         opponent.Dispose();
@@ -284,7 +284,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_Flip()
+    public void Flip()
     {
         Match.Start();
         bool white = GameManager.ST.MyColor == ColorType.White;
@@ -309,7 +309,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_Skins()
+    public void Skins()
     {
         Player.Asset(new Sprite { name = "Fancy Knight" }, GameScene.SpriteFolder + "/Fancy Knight");
         PlayerPrefs.SetString("skin_Knight", "Fancy Knight");
@@ -332,7 +332,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J16_Sound()
+    public void Sound()
     {
         Match.Start();
         Assert.Contains("music: Theme A", Match.Output.ToString());
