@@ -277,8 +277,8 @@ public class GameManager : Photon.MonoBehaviour
 
     void SendUpdateGameState()
     {
-        float positiveOnly = GameOverTime - Time.time - (PhotonNetwork.GetPing() / 2000f);
-        photonView.RPC("UpdateGameState", PhotonTargets.Others, (int)CurrentGameState, MyScore, OpponentScore, (int) MyColor, positiveOnly, OpponentID);
+        float timeLeft = GameOverTime - Time.time - (PhotonNetwork.GetPing() / 2000f);
+        photonView.RPC("UpdateGameState", PhotonTargets.Others, (int)CurrentGameState, MyScore, OpponentScore, (int) MyColor, timeLeft, OpponentID);
         ShiftMusicIfPregame();
     }
 
