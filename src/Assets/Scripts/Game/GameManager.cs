@@ -346,10 +346,10 @@ public class GameManager : Photon.MonoBehaviour
         //Custom network instantiation
         
         GameObject newPiece = Instantiate(Resources.Load<GameObject>(prefabName), position, rotation);
-        PhotonView photonView = newPiece.GetPhotonView();
+        PhotonView piecePhotonView = newPiece.GetPhotonView();
         
-        photonView.viewID = viewId;
-        photonView.instantiationData = instantiationData;
-        photonView.ownerId = context.sender.ID;
+        piecePhotonView.viewID = viewId;
+        piecePhotonView.instantiationData = instantiationData;
+        piecePhotonView.ownerId = context.sender.ID;
     }
 }
