@@ -71,8 +71,8 @@ public class PieceBrain : Photon.MonoBehaviour
             CurrentSquare = new Square((int)photonView.instantiationData[0], (int)photonView.instantiationData[1]);
             UpdateSprite((string)photonView.instantiationData[2]);
             ChangeColor((PieceRepresentation.ColorType)(int)photonView.instantiationData[3]);
-            bool cd = (bool)photonView.instantiationData[4];
-            if (cd) SetCooldown(DroppedCooldown);
+            bool startOnCooldown = (bool)photonView.instantiationData[4];
+            if (startOnCooldown) SetCooldown(DroppedCooldown);
 
             if (photonView.isMine) OwnedPieceList.Add(this);
             PieceList.Add(this);
