@@ -13,7 +13,7 @@ public class DisableChildrenIfSpectator : MonoBehaviour
     void Update () {
         foreach (GameObject child in children)
         {
-            child.gameObject.SetActive(!GameManager.ST.IsSpectator);
+            child.SetActive(!GameManager.ST.IsSpectator);
         }
 	}
 }
