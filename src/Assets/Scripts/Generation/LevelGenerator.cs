@@ -113,7 +113,7 @@ public class LevelGenerator : Photon.MonoBehaviour {
         int spawnAttempts = 0;
         while (CoordsToPerlin(offset1, offset2, perlinScale) > perlinMaxHeight)
         {
-            offset1 += Mathf.CeilToInt(1 * perlinScale);
+            offset1 += Mathf.CeilToInt(perlinScale);
 
             spawnAttempts++;
             if (spawnAttempts > 4000)
