@@ -34,7 +34,6 @@ public class StopwatchIcon : MonoBehaviour
 
             UpdateFlip();
 
-            Vector3 originalScaleOnCooldown = originalScale;
             Vector3 endingScale = new Vector3(originalScale.x, 0, originalScale.z);
 
             float current = Time.time - parentBrain.CurrentCooldownStart;
@@ -44,7 +43,7 @@ public class StopwatchIcon : MonoBehaviour
             {
                 Destroy(gameObject);
             }
-            Vector3 newScale = Vector3.Lerp(originalScaleOnCooldown, endingScale, lerp);
+            Vector3 newScale = Vector3.Lerp(originalScale, endingScale, lerp);
             transform.localScale = newScale;
         }
 	}
